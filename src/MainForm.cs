@@ -70,6 +70,15 @@ namespace DT_171H
     }
 
     /// <summary>
+    /// Whether the DataLogger Setup dialog is open.
+    /// </summary>
+    public enum ACTIVE_STATUS
+    {
+        ACTIVE_NONE,
+        ACTIVE_SETTING,
+    }
+
+    /// <summary>
     /// Main MDI window. It owns the HID or Bluetooth serial connection and the worker threads for
     /// live reading and download, and forwards parsed records to the RealTimeForm child.
     /// </summary>
@@ -105,6 +114,7 @@ namespace DT_171H
         private ToolStripSeparator toolStripSeparator4;
         private ToolStripMenuItem openOToolStripMenuItem;
         private ToolStripMenuItem dataLoggerSetupToolStripMenuItem;
+        private ToolStripMenuItem bluetoothToolStripMenuItem;
         private ToolStripMenuItem helpHToolStripMenuItem1;
         private ToolStripMenuItem aboutAToolStripMenuItem;
         /// <summary>
@@ -261,6 +271,7 @@ namespace DT_171H
             this.fileFToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.openOToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.dataLoggerSetupToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.bluetoothToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.editEToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.renameToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.viewVToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -308,7 +319,8 @@ namespace DT_171H
             // 
             this.fileFToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.openOToolStripMenuItem,
-            this.dataLoggerSetupToolStripMenuItem});
+            this.dataLoggerSetupToolStripMenuItem,
+            this.bluetoothToolStripMenuItem});
             this.fileFToolStripMenuItem.Name = "fileFToolStripMenuItem";
             this.fileFToolStripMenuItem.Size = new System.Drawing.Size(53, 21);
             this.fileFToolStripMenuItem.Text = "File(&F)";
@@ -326,6 +338,13 @@ namespace DT_171H
             this.dataLoggerSetupToolStripMenuItem.Size = new System.Drawing.Size(197, 22);
             this.dataLoggerSetupToolStripMenuItem.Text = "DataLogger Setup(&S)";
             this.dataLoggerSetupToolStripMenuItem.Click += new System.EventHandler(this.dataLoggerSetupToolStripMenuItem_Click);
+            // 
+            // bluetoothToolStripMenuItem
+            // 
+            this.bluetoothToolStripMenuItem.Name = "bluetoothToolStripMenuItem";
+            this.bluetoothToolStripMenuItem.Size = new System.Drawing.Size(197, 22);
+            this.bluetoothToolStripMenuItem.Text = "Bluetooth";
+            this.bluetoothToolStripMenuItem.Click += new System.EventHandler(this.bluetoothToolStripMenuItem_Click);
             // 
             // editEToolStripMenuItem
             // 
@@ -631,7 +650,7 @@ namespace DT_171H
                 Color color2 = Color.DarkRed;
                 lock (lockRect)
                 {
-                    if (!HidDev.hidConnect)
+                    if (!HidDev.hidConnect && Connect_Mode != CONNECTTYPE.CON_BLUETOOTH)
                     {
                         color1 = Color.Red;
                         color2 = Color.DarkRed;
@@ -644,7 +663,7 @@ namespace DT_171H
                 }
 
                 // Text is only overwritten on disconnect; while connected the label keeps the name
-                // written by the model probe.
+                // written by the model probe, or "Bluetooth Connected".
                 if (color1 == Color.Red || color1 == Color.DarkRed)
                 {
                     toolStripLabel_status.Text = "Not Connected";
@@ -1341,6 +1360,13 @@ namespace DT_171H
             }
 
 
+        }
+
+        private void bluetoothToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            fcomConn = new Form_COMConnect();
+            fcomConn.Owner = this;
+            fcomConn.Show();
         }
 
         private void realDataToolStripMenuItem_Click(object sender, EventArgs e)
