@@ -758,10 +758,12 @@ namespace DT_171H
 
                 Thread.Sleep(realTimes * 1000);
 
+                // Invoke, not BeginInvoke: the row must be in the grid before the next pass compares
+                // its count with realtime_Max.
                 MethodInvoker method = null;
                 if (realForm.InvokeRequired)
                 {
-                    realForm.BeginInvoke(method ?? (method = delegate
+                    realForm.Invoke(method ?? (method = delegate
                     {
                         realForm.getbyteHex = rbyte;
 
