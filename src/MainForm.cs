@@ -1074,7 +1074,8 @@ namespace DT_171H
 
         private void toolStripButton_download_Click(object sender, EventArgs e)
         {
-            if (hiddev == null)
+            // A Bluetooth link needs no HID device.
+            if (hiddev == null && Connect_Mode != CONNECTTYPE.CON_BLUETOOTH)
                 return;
 
             toolStripButton_Connect.Checked = false;
@@ -2293,6 +2294,10 @@ namespace DT_171H
 
                                         interval = dt171protocal.getSamplesInterval(getbyte);
                                         start_time = dt171protocal.getSamplesDateTime(getbyte);
+                                        // Packets of 15 and the closing packet; showUIProcess closes the
+                                        // progress window when PacketNumber reaches pkgNum.
+                                        pkgNum = (number + 14) / 15 + 1;
+                                        PacketNumber = 0;
 
                                         reListBluetoothBytes.Clear();
 
@@ -2408,9 +2413,11 @@ namespace DT_171H
                             // Padded to 64 bytes for the same 60-byte copy in dataAnalysis.
                             byte[] add0byte = new byte[0x40];
                             Array.Copy(tempcalbyte, add0byte, tempcalbyte.Length);
+                            PacketNumber++;
                             Thread thread_addrbyte = new Thread(new ParameterizedThreadStart(addrByte));
                             thread_addrbyte.IsBackground = true;
                             thread_addrbyte.Start(add0byte);
+                            thread_addrbyte.Join();
 
                             isLastPake = false;
                             reListBluetoothBytes.Clear();
@@ -2442,9 +2449,12 @@ namespace DT_171H
                                 Array.Copy(revbyte, calbyte, 0x40);
                                 reListBluetoothBytes.RemoveRange(0, 0x40);
                             }
+                            PacketNumber++;
                             Thread thread_addrbyte = new Thread(new ParameterizedThreadStart(addrByte));
                             thread_addrbyte.IsBackground = true;
                             thread_addrbyte.Start(calbyte);
+                            // Joined as on USB, so packets are parsed and timed in order.
+                            thread_addrbyte.Join();
                             // Keep cutting while a full packet or the start of another short
                             // packet remains; otherwise wait for more notifications.
                             if (reListBluetoothBytes.Count >= 64) continue;
