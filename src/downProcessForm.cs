@@ -55,7 +55,7 @@ namespace DT_171H
         {
             set
             {
-                progressBar1.Value = Math.Min(value, progressBar1.Maximum);
+                progressBar1.Value = value;
             }
         }
 

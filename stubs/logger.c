@@ -157,16 +157,15 @@ static void stop_recording(struct state *s)
     }
 }
 
-int logger_command(const unsigned char *cmd, int len, logger_emit emit, void *ctx)
+void logger_command(const unsigned char *cmd, int len, logger_emit emit, void *ctx)
 {
     struct state s;
     unsigned char p[64];
     struct tm tm;
     long n, count;
-    int sent = 0;
 
     if (len < 2 || cmd[0] != 1 || !load(&s))
-        return 0;
+        return;
     memset(p, 0, sizeof p);
     p[0] = 0x3f;
     switch (cmd[1]) {
@@ -176,26 +175,26 @@ int logger_command(const unsigned char *cmd, int len, logger_emit emit, void *ct
         p[3] = 0x30;
         memcpy(p + 6, s.model, 4);
         emit(p, 10, ctx);
-        return 1;
+        return;
     case 0x22: /* name: 16 bytes at byte 10, NUL padded */
         p[1] = 24;
         p[2] = 1;
         p[3] = 0x22;
         memcpy(p + 10, s.name, strlen(s.name));
         emit(p, 26, ctx);
-        return 1;
+        return;
     case 0x06: /* live reading: temperature and humidity at bytes 4-7 */
         p[1] = 7;
         put16(p + 4, (int)lround(s.temp * 100));
         put16(p + 6, (int)lround(s.hum * 100));
         emit(p, 9, ctx);
-        return 1;
+        return;
     case 0x05: /* stop recording */
         stop_recording(&s);
         p[1] = 3;
         p[4] = 5;
         emit(p, 5, ctx);
-        return 1;
+        return;
     case 0x04: /* header: count, interval, first record's time */
         count = record_count(&s);
         localtime_r(&s.start, &tm);
@@ -210,7 +209,7 @@ int logger_command(const unsigned char *cmd, int len, logger_emit emit, void *ct
         p[14] = tm.tm_min;
         p[15] = tm.tm_sec;
         emit(p, 33, ctx);
-        return 1;
+        return;
     case 0x02: /* download packet n (1-based): 15 records; past the end 3F 03 00 00 A1 */
         n = len >= 4 ? cmd[2] | cmd[3] << 8 : 0;
         count = record_count(&s);
@@ -218,24 +217,24 @@ int logger_command(const unsigned char *cmd, int len, logger_emit emit, void *ct
             p[1] = 3;
             p[4] = 0xa1;
             emit(p, 5, ctx);
-            return 1;
+            return;
         }
         emit(p, records_packet(&s, (n - 1) * 15, n * 15 < count ? n * 15 : count, p), ctx);
-        return 1;
+        return;
     case 0x07: /* stop recording and send every packet, then the stop reply */
         count = record_count(&s);
         stop_recording(&s);
-        for (n = 0; n < count; n += 15, sent++)
+        for (n = 0; n < count; n += 15)
             emit(p, records_packet(&s, n, n + 15 < count ? n + 15 : count, p), ctx);
         memset(p, 0, sizeof p);
         p[0] = 0x3f;
         p[1] = 3;
         p[4] = 5;
         emit(p, 5, ctx);
-        return sent + 1;
+        return;
     case 0x03: /* settings: name, interval, start; recording starts again */
         if (len < 26)
-            return 0;
+            return;
         memcpy(s.name, cmd + 2, 16);
         s.name[16] = 0;
         s.interval = cmd[18] | cmd[19] << 8;
@@ -253,7 +252,6 @@ int logger_command(const unsigned char *cmd, int len, logger_emit emit, void *ct
         p[1] = 3;
         p[4] = 3;
         emit(p, 5, ctx);
-        return 1;
+        return;
     }
-    return 0;
 }

@@ -10,7 +10,7 @@ typedef void (*logger_emit)(const unsigned char *packet, int len, void *ctx);
 int logger_present(void);
 /* The logger's BLE address in wire order (low byte first); 0 when absent. */
 int logger_address(unsigned char addr[6]);
-/* Runs one command (01 op ...), emitting its reply packets; returns how many were sent. */
-int logger_command(const unsigned char *cmd, int len, logger_emit emit, void *ctx);
+/* Runs one command (01 op ...), emitting its reply packets. */
+void logger_command(const unsigned char *cmd, int len, logger_emit emit, void *ctx);
 
 #endif
