@@ -1561,6 +1561,7 @@ namespace DT_171H
             myBluetoothThread.Clear();
             processFlag = 2;
             timeoutSec = 0;
+            Connect_Mode = CONNECTTYPE.CON_USB_HID;
 
         }
         #endregion
@@ -2293,6 +2294,8 @@ namespace DT_171H
                                         number = total;
 
                                         interval = dt171protocal.getSamplesInterval(getbyte);
+                                        rate = interval;
+                                        realForm.rate = interval;
                                         start_time = dt171protocal.getSamplesDateTime(getbyte);
                                         // Packets of 15 and the closing packet; showUIProcess closes the
                                         // progress window when PacketNumber reaches pkgNum.

@@ -118,6 +118,8 @@ namespace AppTests
             Assert.Equal(new[] { "1", "15.0", "70.0", start.ToString("MM/dd/yyyy HH:mm:ss") }, app.Row(1, 0));
             Assert.Equal(new[] { "32", "15.1", "70.0", start.AddSeconds(120 * 31).ToString("MM/dd/yyyy HH:mm:ss") }, app.Row(1, 31));
             Assert.Equal("0", Logger.Read("recording"));
+            // Save writes this rate as the file's interval.
+            Assert.Equal(120, app.Get<double>("rate"));
         }
 
         [Fact]
@@ -159,6 +161,8 @@ namespace AppTests
                 App.Wait(() => !port.IsOpen, 5);
                 Assert.Equal("Not connected", dongle.State);
                 Assert.Empty(dongle.Found);
+                // No USB logger is plugged in, so the main window is no longer linked.
+                App.Wait(() => dongle.App.Status == "Not Connected", 1);
             }
         }
     }
