@@ -1646,6 +1646,9 @@ namespace DT_171H
             ClassBluetooth4 _cbluetooth = new ClassBluetooth4();
             reListBluetoothBytes.Clear();
             sendBluetoothRealTimeByteFlag = -1;
+            // A finished or cancelled download leaves its flag at 7, where every frame, the live
+            // readings too, would be taken for download data.
+            sendBluetoothSelectInfoAndDownloadByteFlag = -1;
             while (true)
             {
                 try

@@ -123,6 +123,20 @@ namespace AppTests
         }
 
         [Fact]
+        public void LiveReadingAfterADownloadOverBluetooth()
+        {
+            Settings.Set(1, 1000, 1);
+            Logger.Plug("Blue room", interval: 60, records: 20, temp: 15, hum: 70);
+            UsbTests.Download(app, 20);
+            app.Click("Real-time");
+            App.Wait(() => app.Rows(0) >= 2, 20);
+            app.Click("Real-time");
+            // The live readings are not taken for download packets.
+            Assert.Equal(20, app.Rows(1));
+            Thread.Sleep(1500);
+        }
+
+        [Fact]
         public void SetupOverBluetoothWritesTheLoggerName()
         {
             downLoadSetting setup = SetupTests.Setup(app, "Blue lab", 5, 1, 1000, 1, true);
