@@ -62,6 +62,11 @@ namespace DT_171H
             }
             Console.WriteLine("偶数个数：{0} 奇数个数：{1}", oushu, jishu); 
 
+            if (args != null && args.Length > 0)
+            {
+                MainForm.StartPath = args[0];
+            }
+
             try
             {
                 FileTypeRegInfo regInfo = new FileTypeRegInfo();
@@ -73,11 +78,6 @@ namespace DT_171H
 
                 FileTypeRegister.RegisterFileType(regInfo);
                 FileTypeRegister.UpdateFileTypeRegInfo(regInfo);
-
-                if (args != null && args.Length > 0)
-                {
-                    MainForm.StartPath = args[0];
-                }
             }
             catch { }
 

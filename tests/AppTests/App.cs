@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -21,8 +22,12 @@ namespace AppTests
         public MainForm Main;
         private static Form ui;
 
+        /// <summary>Mono's registry store for the machine keys, file types among them.</summary>
+        public static readonly string Registry = Path.Combine(Path.GetTempPath(), "apptests-registry");
+
         static App()
         {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Registry);
             ManualResetEvent ready = new ManualResetEvent(false);
             Form form = null;
             Thread thread = new Thread(() =>

@@ -53,17 +53,29 @@ namespace AppTests
             string foreign = NewFile("foreign");
             File.WriteAllText(foreign, "Number,Temp(C),Hum(%RH),Time\r\n");
             Logger.Plug();
-            using (App app = App.Start(path))
+            // The file type cannot be registered: a file stands where its registry key goes.
+            string key = Path.Combine(App.Registry, "ClassesRoot", ".imtr");
+            Directory.CreateDirectory(key);
+            Directory.Delete(key, true);
+            File.WriteAllText(key, "");
+            try
             {
-                App.Wait(() => app.Rows(1) == 2, 10);
-                Assert.Equal(new[] { "2", "12.6", "80.1", time }, app.Row(1, 1));
-                Assert.Equal("Cellar", app.Records.deviceName);
+                using (App app = App.Start(path))
+                {
+                    App.Wait(() => app.Rows(1) == 2, 10);
+                    Assert.Equal(new[] { "2", "12.6", "80.1", time }, app.Row(1, 1));
+                    Assert.Equal("Cellar", app.Records.deviceName);
 
-                app.Click("Open(&O)");
-                Dialogs.ChooseFile(foreign);
-                Assert.Contains("is not a record file", Dialogs.Answer("record file", DialogResult.OK));
-                Assert.Equal(2, app.Rows(1));
-                Assert.Equal("Cellar", app.Records.deviceName);
+                    app.Click("Open(&O)");
+                    Dialogs.ChooseFile(foreign);
+                    Assert.Contains("is not a record file", Dialogs.Answer("record file", DialogResult.OK));
+                    Assert.Equal(2, app.Rows(1));
+                    Assert.Equal("Cellar", app.Records.deviceName);
+                }
+            }
+            finally
+            {
+                File.Delete(key);
             }
         }
 
