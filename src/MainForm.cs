@@ -790,6 +790,8 @@ namespace DT_171H
                 if (thread_download != null)
                     thread_download.Abort();
                 thread_download = null;
+                // Ends the Bluetooth download sender, and RevBluetoothData parses no more packets.
+                bluetoothIsWhile = false;
             }
             catch
             { }
@@ -828,8 +830,12 @@ namespace DT_171H
                 bool yz = HIDDeviceManager.Read(hiddev.MyHandle, ref rbyte);
 
                 // A reply starting 3F 03 00 00 A1 stops the loop before the remaining packets are
-                // requested.
-                if (rbyte[0] == 0x3f && rbyte[1] == 0x03 && rbyte[2] == 0x00 && rbyte[3] == 0x00 && rbyte[4] == 0xa1) return;
+                // requested, and closes the progress window.
+                if (rbyte[0] == 0x3f && rbyte[1] == 0x03 && rbyte[2] == 0x00 && rbyte[3] == 0x00 && rbyte[4] == 0xa1)
+                {
+                    closedown_process();
+                    return;
+                }
                 //自定义线程处理数据
                 Thread thread_addrbyte = new Thread(new ParameterizedThreadStart(addrByte));
                 thread_addrbyte.IsBackground = true;
@@ -1077,8 +1083,6 @@ namespace DT_171H
             // A Bluetooth link needs no HID device.
             if (hiddev == null && Connect_Mode != CONNECTTYPE.CON_BLUETOOTH)
                 return;
-
-            toolStripButton_Connect.Checked = false;
 
             if (MessageBox.Show("Download  will stop  recording the data in device,continue?", "Download data", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) != DialogResult.Yes)
             {
@@ -1653,13 +1657,15 @@ namespace DT_171H
             {
                 try
                 {
-                    if (Connect_Mode != CONNECTTYPE.CON_BLUETOOTH || !bluetoothIsWhile)
+                    // Checked after the wait, so no request is sent once live reading is
+                    // unchecked (stopped, or a download, setup, open or save begins).
+                    Thread.Sleep(1000);
+                    if (Connect_Mode != CONNECTTYPE.CON_BLUETOOTH || !bluetoothIsWhile || !toolStripButton_Connect.Checked)
                     {
                         processFlag = 2;
                         return;
 
                     }
-                    Thread.Sleep(1000);
                     if (sendBluetoothRealTimeByteFlag == -1)
                     {
                         BluetoothSendBytes(_cbluetooth.sendRealTimeBytes1);
@@ -2432,7 +2438,7 @@ namespace DT_171H
                         {
                             if (!isLastPake && orlen > 2 && reListBluetoothBytes[1] != 0x3e)
                             {
-                                if (orlen + 2 >= reListBluetoothBytes[1])
+                                if (orlen >= reListBluetoothBytes[1] + 2)
                                 {
                                     Array.Copy(revbyte, calbyte, reListBluetoothBytes[1] + 2);
                                     reListBluetoothBytes.RemoveRange(0, reListBluetoothBytes[1] + 2);

@@ -137,6 +137,39 @@ namespace AppTests
         }
 
         [Fact]
+        public void DownloadDuringLiveReadingOverBluetoothStopsTheLiveReading()
+        {
+            Settings.Set(1, 1000, 1);
+            app.Click("Real-time");
+            App.Wait(() => app.Rows(0) >= 2, 20);
+            DateTime start = Logger.Plug("Blue room", interval: 60, records: 20, temp: 15, hum: 70);
+            UsbTests.Download(app, 20);
+            Assert.Equal(new[] { "20", "15.9", "70.0", start.AddSeconds(60 * 19).ToString("MM/dd/yyyy HH:mm:ss") }, app.Row(1, 19));
+            int rows = app.Rows(0);
+            Thread.Sleep(2500);
+            Assert.Equal(rows, app.Rows(0));
+        }
+
+        [Fact]
+        public void CancelStopsADownloadOverBluetooth()
+        {
+            Logger.Plug("Blue room", interval: 60, records: 150, temp: 15, hum: 70);
+            app.Click("Download");
+            Dialogs.Answer("Download  will stop", DialogResult.Yes);
+            App.Wait(() => app.Rows(1) >= 15, 20);
+            downProcessForm progress = Dialogs.Form<downProcessForm>();
+            progress.Invoke(new MethodInvoker(Dialogs.Control<Button>(progress, "button_cancel").PerformClick));
+            Thread.Sleep(500);
+            int rows = app.Rows(1);
+            // Long enough for the logger's remaining packets to arrive.
+            Thread.Sleep(2500);
+            Assert.Equal(rows, app.Rows(1));
+            Assert.True(rows < 150);
+            // No error box from packets parsed for the closed progress window.
+            Assert.False(Application.OpenForms.Cast<Form>().ToArray().Any(f => f.Visible && f.GetType().Name == "MessageBoxForm"));
+        }
+
+        [Fact]
         public void SetupOverBluetoothWritesTheLoggerName()
         {
             downLoadSetting setup = SetupTests.Setup(app, "Blue lab", 5, 1, 1000, 1, true);

@@ -43,6 +43,9 @@ namespace AppTests
             {
                 app.Click("Real-time");
                 App.Wait(() => app.Rows(0) >= 1, 10);
+                // Declining the download leaves live reading on, so the next click stops it.
+                app.Click("Download");
+                Dialogs.Answer("Download  will stop", DialogResult.No);
                 app.Click("Real-time");
                 Thread.Sleep(1500);
                 int rows = app.Rows(0);
@@ -96,6 +99,23 @@ namespace AppTests
                 Assert.Equal(1, app.On(() => app.Records.ItemSortIndex));
                 Assert.Equal(records, app.Records.dataList_download.Count);
                 Assert.Equal("0", Logger.Read("recording"));
+            }
+        }
+
+        [Fact]
+        public void DownloadEndsWhenTheLoggerHasNoMorePackets()
+        {
+            Settings.Set(1, 1000, 1);
+            DateTime start = Logger.Plug(interval: 60, records: 6000);
+            using (App app = App.Start())
+            {
+                app.Click("Download");
+                Dialogs.Answer("Download  will stop", DialogResult.Yes);
+                App.Wait(() => app.Rows(1) >= 15, 30);
+                // The logger now holds 30 records, so packets from 3 on are answered 3F 03 00 00 A1.
+                Logger.Write("stop", start.AddSeconds(60 * 29).ToString(Logger.Time));
+                App.Wait(() => !Application.OpenForms.OfType<downProcessForm>().Any(f => f.Visible), 10);
+                Assert.True(app.Rows(1) < 6000);
             }
         }
 
