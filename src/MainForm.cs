@@ -666,7 +666,10 @@ namespace DT_171H
                 // written by the model probe, or "Bluetooth Connected".
                 if (color1 == Color.Red || color1 == Color.DarkRed)
                 {
-                    toolStripLabel_status.Text = "Not Connected";
+                    // On the UI thread: a new text lays out the toolbar, which must not run beside
+                    // the window's own layout at start.
+                    MethodInvoker text = delegate { toolStripLabel_status.Text = "Not Connected"; };
+                    if (toolStrip_top.InvokeRequired) toolStrip_top.Invoke(text); else text();
                 }
 
                 if (toolStrip_top.InvokeRequired)

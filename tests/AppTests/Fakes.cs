@@ -116,6 +116,10 @@ namespace AppTests
             Form box = Find(f => (BoxText(f) ?? "").Contains(text), seconds);
             string shown = BoxText(box);
             box.Invoke(new MethodInvoker(() => box.DialogResult = result));
+            // The code after the box runs before the UI thread handles this call, so a test goes on
+            // from there and not from what an earlier step left.
+            App.Wait(() => !box.Visible, seconds);
+            Application.OpenForms.Cast<Form>().First(f => f.IsHandleCreated).Invoke(new MethodInvoker(() => { }));
             return shown;
         }
 
