@@ -827,7 +827,7 @@ namespace DT_171H
                 PacketNumber = i + 1;
                 isDownloadEnd = false;
 
-                output = dt171protocal.aaaa(i + 1);
+                output = dt171protocal.getDownloadPacketRequest(i + 1);
                 HIDDeviceManager.send(hiddev.MyHandle, output);
                 byte[] rbyte = new byte[64];
                 bool yz = HIDDeviceManager.Read(hiddev.MyHandle, ref rbyte);
@@ -868,14 +868,14 @@ namespace DT_171H
             // bound keeps i + 3 inside data.
             for (int i = 0; i < (rbyte[1] - 1 - 0x03) && i + 3 < data.Length; i += 4)
             {
-                float low = dt171protocal.getLowHightBitData(data[i], data[i + 1]);
-                float hight = dt171protocal.getLowHightBitData(data[i + 2], data[i + 3]);
+                float temp = dt171protocal.getLowHighBitData(data[i], data[i + 1]);
+                float hum = dt171protocal.getLowHighBitData(data[i + 2], data[i + 3]);
 
                 // Raw values are in hundredths; sendDataTowindow divides them by 100.
-                short low_s = (short)low;
-                short hightl_s = (short)hight;
+                short temp_s = (short)temp;
+                short hum_s = (short)hum;
 
-                float[] datatemphum = { low_s, hightl_s };
+                float[] datatemphum = { temp_s, hum_s };
 
                 sendDataTowindow(datatemphum);
                 start_time = start_time.AddSeconds(interval);

@@ -25,7 +25,7 @@ namespace DT_171H
                                num, BitConverter.ToString(bytes));
 
             int huoli = 1242500;
-            dt171protocal.aaaa(8);
+            dt171protocal.getDownloadPacketRequest(8);
             Console.WriteLine("................aaaaaa.. huoli is ..... {0}", huoli);
 
             double p = 2.0;

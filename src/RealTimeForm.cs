@@ -164,8 +164,8 @@ namespace DT_171H
             {
                 if (value == null) return;
 
-                float temp = dt171protocal.getLowHightBitData(value[4], value[5]) / 100f;
-                float hum = dt171protocal.getLowHightBitData(value[6], value[7]) / 100f;
+                float temp = dt171protocal.getLowHighBitData(value[4], value[5]) / 100f;
+                float hum = dt171protocal.getLowHighBitData(value[6], value[7]) / 100f;
                 if (Properties.Settings.Default.temp_sort == 0)
                 {
                     temp = temp * 1.8f + 32;

@@ -26,15 +26,15 @@ namespace DT_171H.Protocal
         }
 
         //第n包(从1开始)下载数据的请求
-        public static byte[] aaaa(int n)
+        public static byte[] getDownloadPacketRequest(int n)
         {
             return new byte[] { 1, 2, (byte)(n & 0xff), (byte)(n >> 8) };
         }
 
         //低字节在前的有符号16位数
-        public static float getLowHightBitData(byte low, byte hight)
+        public static float getLowHighBitData(byte low, byte high)
         {
-            return (short)(low | (hight << 8));
+            return (short)(low | (high << 8));
         }
 
         //记录总数

@@ -18,7 +18,7 @@ namespace AppTests
         public void HexTokensOfMoreThanOneByteAreSplitInPairs()
         {
             Assert.Equal(new byte[] { 0x3F, 0x03, 0x00, 0x01, 0x02, 0x04 }, dt171protocal.stringArrayTobyteArray("3F 03 00 01 0204".Split(' ')));
-            Assert.Equal(-1234f, dt171protocal.getLowHightBitData(0x2E, 0xFB));
+            Assert.Equal(-1234f, dt171protocal.getLowHighBitData(0x2E, 0xFB));
         }
     }
 }
