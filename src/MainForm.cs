@@ -1818,29 +1818,29 @@ namespace DT_171H
                     switch (bluetoothDeviceStatus)
                     {
                         case BLUETOOTH_CONNECT_STATUS.PROCESS_GAP_DeviceInit://01 00 fe
-                            string[] aa1 = (_cbluetooth4._1shex_string).Split(" ".ToCharArray());
-                            byte[] aaBye1 = dt171protocal.stringArrayTobyteArray(aa1);
-                            sport.Write(aaBye1, 0, aaBye1.Length);
+                            string[] deviceInitHex = _cbluetooth4._device_init_string.Split(" ".ToCharArray());
+                            byte[] deviceInitBytes = dt171protocal.stringArrayTobyteArray(deviceInitHex);
+                            sport.Write(deviceInitBytes, 0, deviceInitBytes.Length);
                             processFlag++;
                             break;
                         case BLUETOOTH_CONNECT_STATUS.PROCESS_GAP_GetParam1:
-                            sport.Write(_cbluetooth4._2shex_byte, 0, _cbluetooth4._2shex_byte.Length);
+                            sport.Write(_cbluetooth4._get_interval_min_byte, 0, _cbluetooth4._get_interval_min_byte.Length);
                             processFlag++;
                             break;
                         case BLUETOOTH_CONNECT_STATUS.PROCESS_GAP_GetParam2:
-                            sport.Write(_cbluetooth4._3shex_byte, 0, _cbluetooth4._3shex_byte.Length);
+                            sport.Write(_cbluetooth4._get_interval_max_byte, 0, _cbluetooth4._get_interval_max_byte.Length);
                             processFlag++;
                             break;
                         case BLUETOOTH_CONNECT_STATUS.PROCESS_GAP_GetParam3:
-                            sport.Write(_cbluetooth4._4shex_byte, 0, _cbluetooth4._4shex_byte.Length);
+                            sport.Write(_cbluetooth4._get_latency_byte, 0, _cbluetooth4._get_latency_byte.Length);
                             processFlag++;
                             break;
                         case BLUETOOTH_CONNECT_STATUS.PROCESS_GAP_GetParam4:
-                            sport.Write(_cbluetooth4._5shex_byte, 0, _cbluetooth4._5shex_byte.Length);
+                            sport.Write(_cbluetooth4._get_timeout_byte, 0, _cbluetooth4._get_timeout_byte.Length);
                             processFlag++;
                             break;
                         case BLUETOOTH_CONNECT_STATUS.PROCESS_GAP_DeviceDiscoveryRequest:
-                            sport.Write(_cbluetooth4._sanf1hex_byte, 0, _cbluetooth4._sanf1hex_byte.Length);
+                            sport.Write(_cbluetooth4._discovery_byte, 0, _cbluetooth4._discovery_byte.Length);
                             processFlag++;
                             break;
                         case BLUETOOTH_CONNECT_STATUS.PROCESS_Succeed:
@@ -1961,27 +1961,27 @@ namespace DT_171H
 
                 // The device-init reply may arrive as the first part alone, as both parts in one
                 // event, or split across events.
-                if (b.Length == _cbluetooth.re_1hex_byte.Length)
+                if (b.Length == _cbluetooth.re_device_init1_byte.Length)
                 {
-                    if (b.ToString().ToLower().Equals(_cbluetooth.re_1hex_byte.ToString().ToLower()))
+                    if (b.ToString().ToLower().Equals(_cbluetooth.re_device_init1_byte.ToString().ToLower()))
                     {
                         processFlag++;
                         bluetoothRevStatus = BLUETOOTH_REV_STATUS.REV_DeviceInit1;
                     }
                 }
-                else if (b.Length == (_cbluetooth.re_1hex_byte.Length + _cbluetooth.re_2hex_byte.Length))
+                else if (b.Length == (_cbluetooth.re_device_init1_byte.Length + _cbluetooth.re_device_init2_byte.Length))
                 {
-                    byte[] rebyte1 = new byte[_cbluetooth.re_1hex_byte.Length];
-                    byte[] rebyte2 = new byte[_cbluetooth.re_2hex_byte.Length];
-                    Array.Copy(b, rebyte1, _cbluetooth.re_1hex_byte.Length);
-                    Array.Copy(b, _cbluetooth.re_1hex_byte.Length, rebyte2, 0, _cbluetooth.re_2hex_byte.Length);
+                    byte[] rebyte1 = new byte[_cbluetooth.re_device_init1_byte.Length];
+                    byte[] rebyte2 = new byte[_cbluetooth.re_device_init2_byte.Length];
+                    Array.Copy(b, rebyte1, _cbluetooth.re_device_init1_byte.Length);
+                    Array.Copy(b, _cbluetooth.re_device_init1_byte.Length, rebyte2, 0, _cbluetooth.re_device_init2_byte.Length);
 
-                    if (rebyte1.ToString().ToLower().Equals(_cbluetooth.re_1hex_byte.ToString().ToLower()))
+                    if (rebyte1.ToString().ToLower().Equals(_cbluetooth.re_device_init1_byte.ToString().ToLower()))
                     {
                         processFlag++;
                         bluetoothRevStatus = BLUETOOTH_REV_STATUS.REV_DeviceInit1;
                     }
-                    if (rebyte2.ToString().ToLower().Equals(_cbluetooth.re_2hex_byte.ToString().ToLower()))
+                    if (rebyte2.ToString().ToLower().Equals(_cbluetooth.re_device_init2_byte.ToString().ToLower()))
                     {
                         processFlag++;
                         bluetoothRevStatus = BLUETOOTH_REV_STATUS.REV_DeviceInit2;
@@ -1993,17 +1993,17 @@ namespace DT_171H
                     if (reListBluetoothBytes_1.Count == 56)
                     {
                         byte[] reb = reListBluetoothBytes_1.ToArray();
-                        byte[] rebyte1 = new byte[_cbluetooth.re_1hex_byte.Length];
-                        byte[] rebyte2 = new byte[_cbluetooth.re_2hex_byte.Length];
-                        Array.Copy(reb, rebyte1, _cbluetooth.re_1hex_byte.Length);
-                        Array.Copy(reb, _cbluetooth.re_1hex_byte.Length, rebyte2, 0, _cbluetooth.re_2hex_byte.Length);
+                        byte[] rebyte1 = new byte[_cbluetooth.re_device_init1_byte.Length];
+                        byte[] rebyte2 = new byte[_cbluetooth.re_device_init2_byte.Length];
+                        Array.Copy(reb, rebyte1, _cbluetooth.re_device_init1_byte.Length);
+                        Array.Copy(reb, _cbluetooth.re_device_init1_byte.Length, rebyte2, 0, _cbluetooth.re_device_init2_byte.Length);
 
-                        if (rebyte1.ToString().ToLower().Equals(_cbluetooth.re_1hex_byte.ToString().ToLower()))
+                        if (rebyte1.ToString().ToLower().Equals(_cbluetooth.re_device_init1_byte.ToString().ToLower()))
                         {
                             processFlag++;
                             bluetoothRevStatus = BLUETOOTH_REV_STATUS.REV_DeviceInit1;
                         }
-                        if (rebyte2.ToString().ToLower().Equals(_cbluetooth.re_2hex_byte.ToString().ToLower()))
+                        if (rebyte2.ToString().ToLower().Equals(_cbluetooth.re_device_init2_byte.ToString().ToLower()))
                         {
                             processFlag++;
                             bluetoothRevStatus = BLUETOOTH_REV_STATUS.REV_DeviceInit2;
@@ -2011,7 +2011,7 @@ namespace DT_171H
                         reListBluetoothBytes_1.Clear();
                     }
 
-                    if (AppString.showHex(b).ToLower() == AppString.showHex(_cbluetooth.re_2hex_byte).ToLower())
+                    if (AppString.showHex(b).ToLower() == AppString.showHex(_cbluetooth.re_device_init2_byte).ToLower())
                     {
                         bluetoothRevStatus = BLUETOOTH_REV_STATUS.REV_DeviceInit2;
                     }
@@ -2021,7 +2021,7 @@ namespace DT_171H
             else if (bluetoothDeviceStatus == BLUETOOTH_CONNECT_STATUS.PROCESS_GAP_GetParam1)
             {
                 //设备参数获取
-                if (AppString.showHex(b).ToLower() == AppString.showHex(_cbluetooth.re_3_4hex_byte).ToLower())
+                if (AppString.showHex(b).ToLower() == AppString.showHex(_cbluetooth.re_get_interval_byte).ToLower())
                 {
                     bluetoothRevStatus = BLUETOOTH_REV_STATUS.REV_GetParam1;
                 }
@@ -2030,7 +2030,7 @@ namespace DT_171H
             else if (bluetoothDeviceStatus == BLUETOOTH_CONNECT_STATUS.PROCESS_GAP_GetParam2)
             {
                 //设备参数获取
-                if (AppString.showHex(b).ToLower() == AppString.showHex(_cbluetooth.re_3_4hex_byte).ToLower())
+                if (AppString.showHex(b).ToLower() == AppString.showHex(_cbluetooth.re_get_interval_byte).ToLower())
                 {
                     bluetoothRevStatus = BLUETOOTH_REV_STATUS.REV_GetParam2;
                 }
@@ -2038,7 +2038,7 @@ namespace DT_171H
             else if (bluetoothDeviceStatus == BLUETOOTH_CONNECT_STATUS.PROCESS_GAP_GetParam3)
             {
                 //设备参数获取
-                if (AppString.showHex(b).ToLower() == AppString.showHex(_cbluetooth.re_5hex_byte).ToLower())
+                if (AppString.showHex(b).ToLower() == AppString.showHex(_cbluetooth.re_get_latency_byte).ToLower())
                 {
                     bluetoothRevStatus = BLUETOOTH_REV_STATUS.REV_GetParam3;
                 }
@@ -2047,7 +2047,7 @@ namespace DT_171H
             else if (bluetoothDeviceStatus == BLUETOOTH_CONNECT_STATUS.PROCESS_GAP_GetParam4)
             {
                 //设备参数获取
-                if (AppString.showHex(b).ToLower() == AppString.showHex(_cbluetooth.re_6hex_byte).ToLower())
+                if (AppString.showHex(b).ToLower() == AppString.showHex(_cbluetooth.re_get_timeout_byte).ToLower())
                 {
                     bluetoothRevStatus = BLUETOOTH_REV_STATUS.REV_GetParam4;
                 }
