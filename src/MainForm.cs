@@ -143,12 +143,12 @@ namespace DT_171H
 
         public HidDev myhid;
         public HIDInfoSet hiddev;
-        public string deveceName = "";
+        public string deviceName = "";
 
         /// <summary>
         /// Taken around the read of HidDev.hidConnect in the status blink loop.
         /// </summary>
-        private object lockRect = new object();
+        private object lockHidConnect = new object();
 
         private ToolStripSeparator toolStripSeparator6;
         private ToolStripSeparator toolStripSeparator5;
@@ -170,7 +170,7 @@ namespace DT_171H
         /// <summary>
         /// Progress bar position, one step per parsed packet.
         /// </summary>
-        private int num = 0;
+        private int progressValue = 0;
         private bool isDownloadEnd = false;
         private object lock_start_time = new object();
         private bool isDownMode = false;
@@ -235,14 +235,14 @@ namespace DT_171H
         /// <summary>
         /// Collects a fragmented device-init reply; it is parsed once it holds exactly 56 bytes.
         /// </summary>
-        private List<byte> reListBluetoothBytes_1 = new List<byte>();
+        private List<byte> reListDeviceInitBytes = new List<byte>();
         private Form_COMConnect fcomConn;
         private object lockBluedata = new object();
         /// <summary>
         /// Set after a short packet (length byte other than 0x3E) has been taken; the next chunk
         /// starting 3F 03 00 00 05 is then treated as the closing packet.
         /// </summary>
-        private bool isLastPake = false;
+        private bool isLastPacket = false;
 
 
 
@@ -648,7 +648,7 @@ namespace DT_171H
                 MethodInvoker method2 = null;
                 Color color1 = Color.Red;
                 Color color2 = Color.DarkRed;
-                lock (lockRect)
+                lock (lockHidConnect)
                 {
                     if (!HidDev.hidConnect && Connect_Mode != CONNECTTYPE.CON_BLUETOOTH)
                     {
@@ -714,7 +714,7 @@ namespace DT_171H
         /// 64-byte reply to the record view. It returns when setup mode starts, when no HID device
         /// is open, or when the live grid holds realtime_Max rows.
         /// </summary>
-        private void threadSendAbdRevData()
+        private void threadSendAndRevData()
         {
             Thread.Sleep(1500);
             int i = 0;
@@ -893,7 +893,7 @@ namespace DT_171H
         private void showUIProcess(object robjbyte)
         {
             // One progress step per packet; the window closes after the last one. When marshalled,
-            // num is incremented inside the delegate on the UI thread.
+            // progressValue is incremented inside the delegate on the UI thread.
             MethodInvoker method = null;
             try
             {
@@ -902,12 +902,12 @@ namespace DT_171H
                 {
                     down_process.BeginInvoke(method ?? (method = delegate
                     {
-                        down_process.processValue = num++;
+                        down_process.processValue = progressValue++;
                     }));
                 }
                 else
                 {
-                    down_process.processValue = num++;
+                    down_process.processValue = progressValue++;
                 }
             }
             catch (Exception ex)
@@ -1041,25 +1041,25 @@ namespace DT_171H
                     if ((rbyte[6] == 0x31 && rbyte[7] == 0x37 && rbyte[8] == 0x31 && rbyte[9] == 0x43) ||
                         (rbyte[6] == 0x31 && rbyte[7] == 0x37 && rbyte[8] == 0x31 && rbyte[9] == 0x46))
                     {
-                        string deviceName;
+                        string statusText;
                         if (rbyte[9] == 0x43)
                         {
                             deviceType = "R6020";
-                            deviceName = "Connect Success：" + getDeviceName();
-                            deveceName = getDeviceName();
-                            realForm.deviceName = deveceName;
+                            statusText = "Connect Success：" + getDeviceName();
+                            deviceName = getDeviceName();
+                            realForm.deviceName = deviceName;
 
                         }
                         else
                         {
                             deviceType = "171F";
-                            deviceName = "Connect Success：" + getDeviceName();
-                            deveceName = getDeviceName();
-                            realForm.deviceName = deveceName;
+                            statusText = "Connect Success：" + getDeviceName();
+                            deviceName = getDeviceName();
+                            realForm.deviceName = deviceName;
 
                         }
 
-                        toolStripLabel_status.Text = deviceName;
+                        toolStripLabel_status.Text = statusText;
 
 
                     }
@@ -1129,7 +1129,7 @@ namespace DT_171H
                 down_process.progressBar1.Maximum = (number / 30) + 1;
 
                 number = 0;
-                num = 0;
+                progressValue = 0;
                 // ShowDialog blocks until closedown_process or Cancel closes the window; the
                 // sender thread is already running.
                 down_process.ShowDialog();
@@ -1213,7 +1213,7 @@ namespace DT_171H
                 down_process.progressBar1.Maximum = (number / 15) + 1;
 
                 number = 0;
-                num = 0;
+                progressValue = 0;
                 down_process.ShowDialog();
             }
 
@@ -1351,7 +1351,7 @@ namespace DT_171H
                         AbortDeviceThread();
                         bluetoothIsWhile = false;
 
-                        Thread_sendAndRev = new Thread(new ThreadStart(threadSendAbdRevData));
+                        Thread_sendAndRev = new Thread(new ThreadStart(threadSendAndRevData));
                         Thread_sendAndRev.IsBackground = true;
                         Thread_sendAndRev.Start();
                     }
@@ -1495,11 +1495,11 @@ namespace DT_171H
 
             if (obj.Name == toolStripButton_save.Name)
             {
-                realForm.OpenOrSave(1, deveceName, rate);
+                realForm.OpenOrSave(1, deviceName, rate);
             }
             else if (obj.Name == toolStripButton_open.Name)
             {
-                realForm.OpenOrSave(0, deveceName, rate);
+                realForm.OpenOrSave(0, deviceName, rate);
             }
 
         }
@@ -1512,11 +1512,11 @@ namespace DT_171H
         public void enableBluetoothThread()
         {
             // Registered in myBluetoothThread so disableBluetooth can abort it.
-            Thread enablebluetootth = new Thread(new ThreadStart(enableBluetoothPortProcess));
-            enablebluetootth.IsBackground = true;
-            enablebluetootth.Name = "enableBluetooth";
-            myBluetoothThread.Add(enablebluetootth);
-            enablebluetootth.Start();
+            Thread thread_enableBluetooth = new Thread(new ThreadStart(enableBluetoothPortProcess));
+            thread_enableBluetooth.IsBackground = true;
+            thread_enableBluetooth.Name = "enableBluetooth";
+            myBluetoothThread.Add(thread_enableBluetooth);
+            thread_enableBluetooth.Start();
         }
         #endregion
 
@@ -1989,10 +1989,10 @@ namespace DT_171H
                 }
                 else
                 {
-                    reListBluetoothBytes_1.AddRange(b);
-                    if (reListBluetoothBytes_1.Count == 56)
+                    reListDeviceInitBytes.AddRange(b);
+                    if (reListDeviceInitBytes.Count == 56)
                     {
-                        byte[] reb = reListBluetoothBytes_1.ToArray();
+                        byte[] reb = reListDeviceInitBytes.ToArray();
                         byte[] rebyte1 = new byte[_cbluetooth.re_device_init1_byte.Length];
                         byte[] rebyte2 = new byte[_cbluetooth.re_device_init2_byte.Length];
                         Array.Copy(reb, rebyte1, _cbluetooth.re_device_init1_byte.Length);
@@ -2008,7 +2008,7 @@ namespace DT_171H
                             processFlag++;
                             bluetoothRevStatus = BLUETOOTH_REV_STATUS.REV_DeviceInit2;
                         }
-                        reListBluetoothBytes_1.Clear();
+                        reListDeviceInitBytes.Clear();
                     }
 
                     if (AppString.showHex(b).ToLower() == AppString.showHex(_cbluetooth.re_device_init2_byte).ToLower())
@@ -2063,33 +2063,33 @@ namespace DT_171H
                     {
                         List<byte[]> newblueAddrList = new List<byte[]>();
                         blueAddrList.Clear();
-                        byte[] sspbyte = new byte[b[6] * 8];
-                        Array.Copy(b, 7, sspbyte, 0, (b[6] * 8));
+                        byte[] entryBytes = new byte[b[6] * 8];
+                        Array.Copy(b, 7, entryBytes, 0, (b[6] * 8));
                         List<string> BlueList = new List<string>();
                         for (int i = 0; i < b[6]; i++)
                         {
                             byte[] mac = new byte[6];
 
-                            int num_ = (sspbyte.Length - 8);
-                            int num_c = 8;
-                            // With one entry left, sspbyte keeps its 8 bytes instead of shrinking
+                            int restLength = (entryBytes.Length - 8);
+                            int restOffset = 8;
+                            // With one entry left, entryBytes keeps its 8 bytes instead of shrinking
                             // to 0.
-                            if (num_ == 0)
+                            if (restLength == 0)
                             {
-                                num_ = 8;
-                                num_c = 0;
+                                restLength = 8;
+                                restOffset = 0;
                             }
-                            byte[] t1 = new byte[num_];
-                            Array.Copy(sspbyte, 2, mac, 0, 6);
-                            Array.Copy(sspbyte, num_c, t1, 0, t1.Length);
-                            sspbyte = t1;
+                            byte[] rest = new byte[restLength];
+                            Array.Copy(entryBytes, 2, mac, 0, 6);
+                            Array.Copy(entryBytes, restOffset, rest, 0, rest.Length);
+                            entryBytes = rest;
                             newblueAddrList.Add(mac);
-                            List<string> rereMac = new List<string>(AppString.showHex(mac).Split(" ".ToCharArray()));
+                            List<string> macParts = new List<string>(AppString.showHex(mac).Split(" ".ToCharArray()));
                             // Reversed for display only. blueAddrList keeps wire order because
                             // establishBluetooth sends it unchanged and the link reply is matched
                             // against it.
-                            rereMac.Reverse();
-                            string _macString = string.Join(" ", rereMac.ToArray());
+                            macParts.Reverse();
+                            string _macString = string.Join(" ", macParts.ToArray());
 
                             BlueList.Add(_macString.Trim());
                         }
@@ -2333,7 +2333,7 @@ namespace DT_171H
                                         // number restarts as the row counter once the bar is
                                         // sized.
                                         number = 0;
-                                        num = 0;
+                                        progressValue = 0;
                                         File.WriteAllText("c:\\abc.txt", AppString.showHex(getbyte));
                                     }
                                 }
@@ -2421,7 +2421,7 @@ namespace DT_171H
                         int orlen = reListBluetoothBytes.Count;
                         // Only right after a short packet: a chunk starting 3F 03 00 00 05 is the
                         // closing packet, so it is parsed on its own and the buffer emptied.
-                        if (isLastPake && reListBluetoothBytes.Count >= 5 && reListBluetoothBytes[0] == 0x3f && reListBluetoothBytes[1] == 03 && reListBluetoothBytes[2] == 0x00 && reListBluetoothBytes[3] == 0x00 && reListBluetoothBytes[4] == 0x05)
+                        if (isLastPacket && reListBluetoothBytes.Count >= 5 && reListBluetoothBytes[0] == 0x3f && reListBluetoothBytes[1] == 03 && reListBluetoothBytes[2] == 0x00 && reListBluetoothBytes[3] == 0x00 && reListBluetoothBytes[4] == 0x05)
                         {
 
                             byte[] tempcalbyte = reListBluetoothBytes.ToArray();
@@ -2434,18 +2434,18 @@ namespace DT_171H
                             thread_addrbyte.Start(add0byte);
                             thread_addrbyte.Join();
 
-                            isLastPake = false;
+                            isLastPacket = false;
                             reListBluetoothBytes.Clear();
                         }
                         else
                         {
-                            if (!isLastPake && orlen > 2 && reListBluetoothBytes[1] != 0x3e)
+                            if (!isLastPacket && orlen > 2 && reListBluetoothBytes[1] != 0x3e)
                             {
                                 if (orlen >= reListBluetoothBytes[1] + 2)
                                 {
                                     Array.Copy(revbyte, calbyte, reListBluetoothBytes[1] + 2);
                                     reListBluetoothBytes.RemoveRange(0, reListBluetoothBytes[1] + 2);
-                                    isLastPake = true;
+                                    isLastPacket = true;
                                 }
                                 else
                                 {
@@ -2514,7 +2514,7 @@ namespace DT_171H
         private void openOToolStripMenuItem_Click(object sender, EventArgs e)
         {
             ToolStripButton obj = sender as ToolStripButton;
-            realForm.OpenOrSave(0, deveceName, rate);
+            realForm.OpenOrSave(0, deviceName, rate);
         }
 
         public void changeState()
@@ -2573,25 +2573,25 @@ namespace DT_171H
                                     if ((rbyte[6] == 0x31 && rbyte[7] == 0x37 && rbyte[8] == 0x31 && rbyte[9] == 0x43) ||
                                         (rbyte[6] == 0x31 && rbyte[7] == 0x37 && rbyte[8] == 0x31 && rbyte[9] == 0x46))
                                     {
-                                        string deviceName;
+                                        string statusText;
                                         if (rbyte[9] == 0x43)
                                         {
                                             deviceType = "R6020";
-                                            deviceName = "Connect Success：" + getDeviceName();
-                                            deveceName = getDeviceName();
-                                            realForm.deviceName = deveceName;
+                                            statusText = "Connect Success：" + getDeviceName();
+                                            deviceName = getDeviceName();
+                                            realForm.deviceName = deviceName;
 
                                         }
                                         else
                                         {
                                             deviceType = "171F";
-                                            deviceName = "Connect Success：" + getDeviceName();
-                                            deveceName = getDeviceName();
-                                            realForm.deviceName = deveceName;
+                                            statusText = "Connect Success：" + getDeviceName();
+                                            deviceName = getDeviceName();
+                                            realForm.deviceName = deviceName;
 
                                         }
 
-                                        toolStripLabel_status.Text = deviceName;
+                                        toolStripLabel_status.Text = statusText;
 
                                     }
                                     else
@@ -2622,7 +2622,7 @@ namespace DT_171H
             {
                 if (DialogResult.Yes == MessageBox.Show("Do you want to save the record data", "Exit", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question))
                 {
-                    realForm.OpenOrSave(1, deveceName, rate);
+                    realForm.OpenOrSave(1, deviceName, rate);
                     myhid = null;
                     hiddev = null;
                 }
@@ -2678,7 +2678,7 @@ namespace DT_171H
         /// </summary>
         public string getDeviceName()
         {
-            string deveceName_temp = "";
+            string result = "";
             if (hiddev == null)
             {
                 HidDev.hidConnect = false;
@@ -2700,10 +2700,9 @@ namespace DT_171H
                 string name = enc.GetString(getbyte);
 
 
-                string x_str = "\0";
-                deveceName_temp = name.Replace(x_str, "");
+                result = name.Replace("\0", "");
             }
-            return deveceName_temp;
+            return result;
         }
 
         /// <summary>

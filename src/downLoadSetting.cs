@@ -120,7 +120,7 @@ namespace DT_171H
         private void downLoadSetting_Load(object sender, EventArgs e)
         {
             MainForm owner = (MainForm)Owner;
-            textBox_name.Text = owner.deveceName;
+            textBox_name.Text = owner.deviceName;
             numericUpDown_interval.Value = Math.Max(1, Math.Min(65535, (decimal)owner.rate));
             numericUpDown_rate.Value = Math.Min(3600, Properties.Settings.Default.realtime_Samplerate);
             numericUpDown_max.Value = Math.Max(1, Properties.Settings.Default.realtime_Max);
