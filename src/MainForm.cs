@@ -625,7 +625,7 @@ namespace DT_171H
             try
             {
                 IntPtr spd = handle.MyHandle;
-                NativeMethods.HidD_FreePreparsedData(ref spd).ToString();
+                NativeMethods.HidD_FreePreparsedData(ref spd);
                 NativeMethods.CloseHandle(handle.MyHandle);
                 handle = null;
             }
@@ -644,8 +644,6 @@ namespace DT_171H
         {
             while (true)
             {
-                MethodInvoker method1 = null;
-                MethodInvoker method2 = null;
                 Color color1 = Color.Red;
                 Color color2 = Color.DarkRed;
                 lock (lockHidConnect)
@@ -674,11 +672,11 @@ namespace DT_171H
 
                 if (toolStrip_top.InvokeRequired)
                 {
-                    toolStrip_top.Invoke(method1 ?? (method1 = delegate
+                    toolStrip_top.Invoke((MethodInvoker)delegate
                     {
                         toolStripLabel_status.ForeColor = color1;
                         toolStrip_top.Refresh();
-                    }));
+                    });
                 }
                 else
                 {
@@ -690,11 +688,11 @@ namespace DT_171H
 
                 if (toolStrip_top.InvokeRequired)
                 {
-                    toolStrip_top.Invoke(method2 ?? (method2 = delegate
+                    toolStrip_top.Invoke((MethodInvoker)delegate
                     {
                         toolStripLabel_status.ForeColor = color2;
                         toolStrip_top.Refresh();
-                    }));
+                    });
                 }
                 else
                 {
@@ -763,14 +761,13 @@ namespace DT_171H
 
                 // Invoke, not BeginInvoke: the row must be in the grid before the next pass compares
                 // its count with realtime_Max.
-                MethodInvoker method = null;
                 if (realForm.InvokeRequired)
                 {
-                    realForm.Invoke(method ?? (method = delegate
+                    realForm.Invoke((MethodInvoker)delegate
                     {
                         realForm.getbyteHex = rbyte;
 
-                    }));
+                    });
                 }
                 else
                 {
@@ -830,7 +827,7 @@ namespace DT_171H
                 output = dt171protocal.getDownloadPacketRequest(i + 1);
                 HIDDeviceManager.send(hiddev.MyHandle, output);
                 byte[] rbyte = new byte[64];
-                bool yz = HIDDeviceManager.Read(hiddev.MyHandle, ref rbyte);
+                HIDDeviceManager.Read(hiddev.MyHandle, ref rbyte);
 
                 // A reply starting 3F 03 00 00 A1 stops the loop before the remaining packets are
                 // requested, and closes the progress window.
@@ -855,11 +852,10 @@ namespace DT_171H
         }
 
         //解析字节数据
-        private void dataAnalysis(byte[] objrbyte)
+        private void dataAnalysis(byte[] rbyte)
         {
             // Packet layout: byte 1 is the length, records start at byte 4, 4 bytes each,
             // temperature then humidity. rbyte must hold at least 64 bytes for the 60-byte copy.
-            byte[] rbyte = objrbyte;
             byte[] data = new byte[64];
             Array.Copy(rbyte, 4, data, 0, 0x3C);
 
@@ -894,16 +890,15 @@ namespace DT_171H
         {
             // One progress step per packet; the window closes after the last one. When marshalled,
             // progressValue is incremented inside the delegate on the UI thread.
-            MethodInvoker method = null;
             try
             {
                 //改变进度条的进度
                 if (down_process.InvokeRequired)
                 {
-                    down_process.BeginInvoke(method ?? (method = delegate
+                    down_process.BeginInvoke((MethodInvoker)delegate
                     {
                         down_process.processValue = progressValue++;
-                    }));
+                    });
                 }
                 else
                 {
@@ -929,15 +924,14 @@ namespace DT_171H
         {
             // Close is skipped if the dialog's handle does not exist yet; the graph is refreshed
             // either way.
-            MethodInvoker method = null;
             if (down_process.IsHandleCreated)
                 //关闭下载进度窗口
                 if (down_process.InvokeRequired)
                 {
-                    down_process.BeginInvoke(method ?? (method = delegate
+                    down_process.BeginInvoke((MethodInvoker)delegate
                     {
                         down_process.Close();
-                    }));
+                    });
                 }
                 else
                 {
@@ -955,9 +949,8 @@ namespace DT_171H
         /// give 23.45 °C and 56.78 %RH. With temp_sort 0 the temperature becomes 23.45 × 1.8 + 32 =
         /// 74.21, so the row shows "74.2" and "56.8".
         /// </summary>
-        private void sendDataTowindow(object temphum)
+        private void sendDataTowindow(float[] datatemphum)
         {
-            float[] datatemphum = (float[])temphum;
 
             //显示温湿度
             float humvalue = datatemphum[1];
@@ -977,24 +970,23 @@ namespace DT_171H
 
             // Invoke blocks until the row is built, so start_time is read inside the delegate
             // before the caller advances it for the next record.
-            MethodInvoker method1 = null;
             if (realForm.dataGridView2.InvokeRequired)
             {
-                realForm.dataGridView2.Invoke(method1 ?? (method1 = delegate
+                realForm.dataGridView2.Invoke((MethodInvoker)delegate
                 {
                     realForm.downData = new string[] { (++number).ToString(),
-                        sendtemp.ToString("f1")??"",
+                        sendtemp.ToString("f1"),
                         (humvalue / 100f).ToString("f1"),
-                        start_time.ToString("MM/dd/yyyy HH:mm:ss") ??"" };
+                        start_time.ToString("MM/dd/yyyy HH:mm:ss") };
 
-                }));
+                });
             }
             else
             {
                 realForm.downData = new string[] { (++number).ToString(),
-                    sendtemp.ToString("f1")??"",
+                    sendtemp.ToString("f1"),
                     (humvalue / 100f).ToString("f1"),
-                    start_time.ToString("MM/dd/yyyy HH:mm:ss")??"" };
+                    start_time.ToString("MM/dd/yyyy HH:mm:ss") };
             }
         }
         #endregion
@@ -1169,9 +1161,7 @@ namespace DT_171H
                     HIDDeviceManager.send(hiddev.MyHandle, output);
                     byte[] getbyte = new byte[64];
                     HIDDeviceManager.Read(hiddev.MyHandle, ref getbyte);
-                    int total = 0;
-
-                    total = dt171protocal.getPkgSum(getbyte);
+                    int total = dt171protocal.getPkgSum(getbyte);
 
 
                     if (total < 1)
@@ -2197,8 +2187,6 @@ namespace DT_171H
                         //收实时数据
                         if (b.Length == 20)
                         {
-                            MethodInvoker method = null;
-
                             // Whole 20-byte notification: an 11-byte header, then the 9 data
                             // bytes.
                             byte[] reb = new byte[11];
@@ -2211,11 +2199,11 @@ namespace DT_171H
                             {
                                 if (realForm.InvokeRequired)
                                 {
-                                    realForm.BeginInvoke(method ?? (method = delegate
+                                    realForm.BeginInvoke((MethodInvoker)delegate
                                     {
                                         realForm.getHexString = AppString.showHex(rdatabyte) + "             " + NativeMethods.GetLastError();
                                         realForm.getbyteHex = rdatabyte;
-                                    }));
+                                    });
                                 }
                                 else
                                 {
@@ -2240,17 +2228,16 @@ namespace DT_171H
                                 reListBluetoothBytes.AddRange(rebtemp);
                                 if (reListBluetoothBytes.Count == 9)
                                 {
-                                    MethodInvoker method = null;
                                     byte[] resb = reListBluetoothBytes.ToArray();
 
                                     //收实时数据
                                     if (realForm.InvokeRequired)
                                     {
-                                        realForm.BeginInvoke(method ?? (method = delegate
+                                        realForm.BeginInvoke((MethodInvoker)delegate
                                         {
                                             realForm.getHexString = AppString.showHex(resb) + "             " + NativeMethods.GetLastError();
                                             realForm.getbyteHex = resb;
-                                        }));
+                                        });
                                     }
                                     else
                                     {
@@ -2289,9 +2276,7 @@ namespace DT_171H
                                 if (reListBluetoothBytes.Count == 0x21)
                                 {
                                     byte[] getbyte = reListBluetoothBytes.ToArray();
-                                    int total = 0;
-
-                                    total = dt171protocal.getPkgSum(getbyte);
+                                    int total = dt171protocal.getPkgSum(getbyte);
 
                                     if (total < 1)
                                     {
@@ -2316,14 +2301,13 @@ namespace DT_171H
 
                                         reListBluetoothBytes.Clear();
 
-                                        MethodInvoker method = null;
                                         if (down_process.progressBar1.InvokeRequired)
                                         {
-                                            down_process.progressBar1.Invoke(method ?? (method = delegate
+                                            down_process.progressBar1.Invoke((MethodInvoker)delegate
                                             {
                                                 // Same scaling as the HID path: number / 15 + 1.
                                                 down_process.progressBar1.Maximum = (number / 15) + 1;
-                                            }));
+                                            });
                                         }
                                         else
                                         {
@@ -2368,9 +2352,8 @@ namespace DT_171H
         /// the first frame's header bytes are checked; the frames after it are split by their
         /// length byte alone.
         /// </summary>
-        private void SpBluetoothData(Object bo)
+        private void SpBluetoothData(byte[] rbyte)
         {
-            byte[] rbyte = (byte[])bo;
             if (rbyte[0] == 0x04 && rbyte[1] == 0xff && rbyte[3] == 0x1B && rbyte[4] == 0x05 && rbyte[9] == 0x15 && rbyte[10] == 0x00)
             {
 
@@ -2513,7 +2496,6 @@ namespace DT_171H
         /// </summary>
         private void openOToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            ToolStripButton obj = sender as ToolStripButton;
             realForm.OpenOrSave(0, deviceName, rate);
         }
 
@@ -2535,9 +2517,7 @@ namespace DT_171H
 
             if (m.Msg == WM_DEVICECHANGE)
             {
-                IntPtr vol = m.WParam;
-                int num = vol.ToInt32();
-                switch (num)
+                switch (m.WParam.ToInt32())
                 {
                     case DBT_DEVNODES_CHANGED:
                         {
