@@ -765,14 +765,14 @@ namespace DT_171H
                 {
                     realForm.Invoke((MethodInvoker)delegate
                     {
-                        realForm.getbyteHex = rbyte;
+                        realForm.readingBytes = rbyte;
 
                     });
                 }
                 else
                 {
-                    realForm.getHexString = AppString.showHex(rbyte) + "             " + NativeMethods.GetLastError();
-                    realForm.getbyteHex = rbyte;
+                    realForm.readingHex = AppString.showHex(rbyte) + "             " + NativeMethods.GetLastError();
+                    realForm.readingBytes = rbyte;
                 }
             }
         }
@@ -1268,7 +1268,7 @@ namespace DT_171H
                 if (Connect_Mode == CONNECTTYPE.CON_USB_HID)
                 {
                     toolStripButton_Connect.Checked = false;
-                    realForm.getbyteHex = null;
+                    realForm.readingBytes = null;
                 }
                 else
                 {
@@ -1289,7 +1289,7 @@ namespace DT_171H
                     realForm.rate = realTimes;
                     realMaxValue = Properties.Settings.Default.realtime_Max;
 
-                    realForm.isfirstRecode = true;
+                    realForm.isfirstRecord = true;
 
                     // Pattern Sample_Rate_<seconds>_<yyyyMMddHHmmss>; the timestamp gives each
                     // session its own file.
@@ -1387,8 +1387,8 @@ namespace DT_171H
             byte[] rbyte = new byte[64];
             HIDDeviceManager.Read(devlist[0].MyHandle, ref rbyte);
 
-            realForm.getHexString = AppString.showHex(rbyte) + "             " + NativeMethods.GetLastError();
-            realForm.getbyteHex = rbyte;
+            realForm.readingHex = AppString.showHex(rbyte) + "             " + NativeMethods.GetLastError();
+            realForm.readingBytes = rbyte;
 
         }
 
@@ -2201,14 +2201,14 @@ namespace DT_171H
                                 {
                                     realForm.BeginInvoke((MethodInvoker)delegate
                                     {
-                                        realForm.getHexString = AppString.showHex(rdatabyte) + "             " + NativeMethods.GetLastError();
-                                        realForm.getbyteHex = rdatabyte;
+                                        realForm.readingHex = AppString.showHex(rdatabyte) + "             " + NativeMethods.GetLastError();
+                                        realForm.readingBytes = rdatabyte;
                                     });
                                 }
                                 else
                                 {
-                                    realForm.getHexString = AppString.showHex(rdatabyte) + "             " + NativeMethods.GetLastError();
-                                    realForm.getbyteHex = rdatabyte;
+                                    realForm.readingHex = AppString.showHex(rdatabyte) + "             " + NativeMethods.GetLastError();
+                                    realForm.readingBytes = rdatabyte;
 
                                 }
                             }
@@ -2235,14 +2235,14 @@ namespace DT_171H
                                     {
                                         realForm.BeginInvoke((MethodInvoker)delegate
                                         {
-                                            realForm.getHexString = AppString.showHex(resb) + "             " + NativeMethods.GetLastError();
-                                            realForm.getbyteHex = resb;
+                                            realForm.readingHex = AppString.showHex(resb) + "             " + NativeMethods.GetLastError();
+                                            realForm.readingBytes = resb;
                                         });
                                     }
                                     else
                                     {
-                                        realForm.getHexString = AppString.showHex(resb) + "             " + NativeMethods.GetLastError();
-                                        realForm.getbyteHex = resb;
+                                        realForm.readingHex = AppString.showHex(resb) + "             " + NativeMethods.GetLastError();
+                                        realForm.readingBytes = resb;
 
                                     }
 

@@ -31,12 +31,12 @@ namespace DT_171H
 
         //记录是否已保存
         public bool isFileSave = true;
-        public bool isfirstRecode = false;
+        public bool isfirstRecord = false;
         public bool isfirstDownload = false;
         public bool isDownload = false;
         public string deviceName = "";
         public double rate = 0;
-        public string getHexString = "";
+        public string readingHex = "";
         //实时数据自动保存的文件名(RecordData 目录下, 不含扩展名)
         public string autoSaveName = "";
         //下载的记录
@@ -158,7 +158,7 @@ namespace DT_171H
         }
 
         //一次实时读数(字节4-7: 温度、湿度, 百分之一, 低字节在前), null 表示停止
-        public byte[] getbyteHex
+        public byte[] readingBytes
         {
             set
             {
