@@ -434,7 +434,7 @@ namespace DT_171H
             this.toolStripButton_open.Name = "toolStripButton_open";
             this.toolStripButton_open.Size = new System.Drawing.Size(38, 32);
             this.toolStripButton_open.Text = "Open";
-            this.toolStripButton_open.Click += new System.EventHandler(this.toolStripButton_save_Click);
+            this.toolStripButton_open.Click += new System.EventHandler(this.toolStripButton_openOrSave_Click);
             // 
             // toolStripSeparator7
             // 
@@ -450,7 +450,7 @@ namespace DT_171H
             this.toolStripButton_save.Name = "toolStripButton_save";
             this.toolStripButton_save.Size = new System.Drawing.Size(38, 32);
             this.toolStripButton_save.Text = "Save";
-            this.toolStripButton_save.Click += new System.EventHandler(this.toolStripButton_save_Click);
+            this.toolStripButton_save.Click += new System.EventHandler(this.toolStripButton_openOrSave_Click);
             // 
             // toolStripSeparator1
             // 
@@ -1473,7 +1473,7 @@ namespace DT_171H
         }
 
         //保存文件
-        private void toolStripButton_save_Click(object sender, EventArgs e)
+        private void toolStripButton_openOrSave_Click(object sender, EventArgs e)
         {
             // Shared by the Open and Save buttons: sender's Name picks mode 1 (save) or 0 (open).
             // sender must be a ToolStripButton, otherwise obj is null.
@@ -1903,7 +1903,7 @@ namespace DT_171H
         /// Status is switched before the write for the same reason: a reply is interpreted by
         /// whatever step is current when it arrives.
         /// </summary>
-        public void enableHeadleBluetooth()
+        public void enableBluetoothNotification()
         {
             try
             {
@@ -2115,7 +2115,7 @@ namespace DT_171H
                     bluetoothRevStatus = BLUETOOTH_REV_STATUS.REV_GAP_LinkParamUpdate;
                     // The link-parameter update is the last establish reply; it triggers the GATT
                     // write.
-                    enableHeadleBluetooth();
+                    enableBluetoothNotification();
                 }
                 if (AppString.showHex(b).Trim() == _cbluetooth.re_establish1string_fail)
                 {
