@@ -951,7 +951,6 @@ namespace DT_171H
         /// </summary>
         private void sendDataTowindow(float[] datatemphum)
         {
-
             //显示温湿度
             float humvalue = datatemphum[1];
             float tempvalue = datatemphum[0] / 100f;
